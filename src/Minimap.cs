@@ -365,12 +365,12 @@ class Minimap : MonoBehaviour
 				var characterDirection = characterBody.GetComponent<CharacterDirection>();
 				if (characterDirection != null)
 				{
-					Vector3 forward = characterDirection.forward;
+					Vector3 facing = characterDirection.forward;
 					// Flattens the facing onto the ground plane; the icon is then tipped 90
 					// degrees to lie flat and turned to the character's heading.
-					forward.y = 0f;
-					forward.Normalize();
-					Quaternion rotation = Util.QuaternionSafeLookRotation(forward);
+					facing.y = 0f;
+					facing.Normalize();
+					Quaternion rotation = Util.QuaternionSafeLookRotation(facing);
 					item.transform.parent.rotation = Quaternion.Euler(90, rotation.eulerAngles.y, 0);
 				}
 				continue;
