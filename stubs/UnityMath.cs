@@ -75,10 +75,12 @@ namespace UnityEngine
 			get
 			{
 				double sinX = Math.Max(-1, Math.Min(1, -2 * (y * z - w * x)));
-				double angleY = Math.Abs(sinX) < 0.9999
-					? Math.Atan2(2 * (x * z + w * y), 1 - 2 * (x * x + y * y))
-					: Math.Atan2(-2 * (x * z - w * y), 1 - 2 * (y * y + z * z));
-				double angleZ = Math.Abs(sinX) < 0.9999 ? Math.Atan2(2 * (x * y + w * z), 1 - 2 * (x * x + z * z)) : 0;
+				// Straight up or down, y and z turn about the same axis: all of it goes to y.
+				bool locked = Math.Abs(sinX) > 0.9999;
+				double angleY = locked
+					? Math.Atan2(-2 * (x * z - w * y), 1 - 2 * (y * y + z * z))
+					: Math.Atan2(2 * (x * z + w * y), 1 - 2 * (x * x + y * y));
+				double angleZ = locked ? 0 : Math.Atan2(2 * (x * y + w * z), 1 - 2 * (x * x + z * z));
 				Func<double, float> degrees = radians => (float)((radians * Rad2Deg % 360 + 360) % 360);
 				return new Vector3(degrees(Math.Asin(sinX)), degrees(angleY), degrees(angleZ));
 			}
