@@ -28,8 +28,7 @@ namespace UnityEngine
 
 		public static T Instantiate<T>(T original) where T : Object
 		{
-			var copy = (original as GameObject).Clone();
-			copy.transform.parentTransform = null;
+			var copy = (original as GameObject).Clone(null);
 			GameObject.scene.Add(copy);
 			foreach (var component in copy.GetComponentsInChildren<Component>()) Engine.Call(component, "Awake");
 			return copy as T;
@@ -38,8 +37,9 @@ namespace UnityEngine
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
 		{
 			var copy = Instantiate(original);
-			(copy as GameObject).transform.position = position;
-			(copy as GameObject).transform.rotation = rotation;
+			var transform = (copy as GameObject).transform;
+			transform.position = position;
+			transform.rotation = rotation;
 			return copy;
 		}
 
@@ -49,8 +49,7 @@ namespace UnityEngine
 		public static void Destroy(Object obj)
 		{
 			var gameObject = (GameObject)obj;
-			GameObject.scene.Remove(gameObject);
-			gameObject.transform.parent?.children.Remove(gameObject.transform);
+			gameObject.transform.Detach();
 			foreach (var component in gameObject.GetComponentsInChildren<Component>()) Engine.Call(component, "OnDestroy");
 		}
 	}
@@ -90,18 +89,14 @@ namespace UnityEngine
 			? components.OfType<T>().Concat(transform.children.SelectMany(child => child.gameObject.GetComponentsInChildren<T>())).ToArray()
 			: new T[0];
 
-		internal GameObject Clone()
+		/// <summary>Copies this object, its components and its children, under the given parent.</summary>
+		internal GameObject Clone(Transform parent)
 		{
 			var copy = (GameObject)Copy();
 			copy.components = components.Select(component => (Component)component.Copy()).ToList();
 			copy.components.ForEach(component => component.gameObject = copy);
-			copy.transform.children = new List<Transform>();
-			foreach (var child in transform.children)
-			{
-				var childCopy = child.gameObject.Clone().transform;
-				childCopy.parentTransform = copy.transform;
-				copy.transform.children.Add(childCopy);
-			}
+			copy.transform.parentTransform = parent;
+			copy.transform.children = transform.children.Select(child => child.gameObject.Clone(copy.transform).transform).ToList();
 			return copy;
 		}
 	}
@@ -148,12 +143,18 @@ namespace UnityEngine
 		{
 			var worldPosition = position;
 			var worldRotation = rotation;
-			if (parentTransform == null) GameObject.scene.Remove(gameObject);
-			else parentTransform.children.Remove(this);
+			Detach();
 			parentTransform = newParent;
 			newParent.children.Add(this);
 			position = worldPosition;
 			rotation = worldRotation;
+		}
+
+		/// <summary>Takes this transform out of its parent's children, or out of the scene's roots.</summary>
+		internal void Detach()
+		{
+			if (parentTransform == null) GameObject.scene.Remove(gameObject);
+			else parentTransform.children.Remove(this);
 		}
 	}
 

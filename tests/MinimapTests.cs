@@ -29,19 +29,18 @@ public class MinimapTests
 		return body;
 	}
 
-	static CameraRigController Rig(int viewer, GameObject target)
+	static void Rig(int viewer, GameObject target)
 	{
 		var rig = new GameObject("Rig").AddComponent<CameraRigController>();
 		rig.viewer = new Viewer { netId = viewer };
 		rig.target = target;
 		rig.sceneCam = new GameObject("SceneCamera").AddComponent<Camera>();
-		return rig;
 	}
 
 	/// <summary>A local player with its rig, after the frames that attach and start its minimap and mark the scene.</summary>
-	static CharacterBody LocalPlayer(int frames = 3)
+	static CharacterBody LocalPlayer(int frames = 3, CharacterBody body = null)
 	{
-		var body = Body();
+		body = body ?? Body();
 		Rig(1, body.gameObject);
 		for (int frame = 0; frame < frames; frame++) Engine.RunFrame();
 		return body;
@@ -103,9 +102,8 @@ public class MinimapTests
 	[Fact]
 	public void MinimapStartSetsUpTheTopDownView()
 	{
-		var sceneCamera = Rig(1, Body().gameObject).sceneCam;
-		Engine.RunFrame();
-		Engine.RunFrame();
+		LocalPlayer(frames: 2);
+		var sceneCamera = Object.FindObjectsOfType<Camera>().Single(camera => camera.gameObject.name == "SceneCamera");
 		var camera = MinimapCamera();
 		AssertNear(Vector3.down, camera.transform.rotation * new Vector3(0, 0, 1));
 		Assert.Equal(~IconLayer, sceneCamera.cullingMask);
@@ -130,8 +128,7 @@ public class MinimapTests
 	{
 		var body = Body();
 		body.portraitIcon = new Texture2D(64, 64);
-		Rig(1, body.gameObject);
-		for (int frame = 0; frame < 3; frame++) Engine.RunFrame();
+		LocalPlayer(body: body);
 		body.GetComponent<CharacterDirection>().forward = new Vector3(3, 7, 0);
 		Engine.RunFrame();
 
