@@ -394,6 +394,7 @@ class Minimap : MonoBehaviour
 			t = Duplicate(t);
 			var b = Sprite.Create(t, new Rect(0, 0, t.width, t.height), new Vector2(0.5f, 0.5f));
 			spriteRenderer.sprite = b;
+			minimapGameObject.AddComponent<RuntimePortrait>().sprite = b;
 			spriteRenderer.transform.localScale = new Vector3(preferredSize.x / t.width, preferredSize.y / t.height, 1);
 
 			var forward = minimapGameObject.GetComponentsInChildren<SpriteRenderer>().Where(x => x.sprite.name.Equals("PlayerPointer", StringComparison.CurrentCultureIgnoreCase)).FirstOrDefault();
@@ -462,5 +463,20 @@ class Minimap : MonoBehaviour
 		// Uploads the pixel edits to the GPU; without it the changes are not shown.
 		readableTexture.Apply();
 		return readableTexture;
+	}
+
+	/// <summary>
+	/// Sits on a body icon and destroys its runtime portrait sprite and texture when the icon is
+	/// destroyed along with its body.
+	/// </summary>
+	class RuntimePortrait : MonoBehaviour
+	{
+		public Sprite sprite;
+
+		void OnDestroy()
+		{
+			Destroy(sprite.texture);
+			Destroy(sprite);
+		}
 	}
 }

@@ -45,10 +45,11 @@ namespace UnityEngine
 
 		public static T[] FindObjectsOfType<T>() where T : Object => GameObject.scene.ToList().SelectMany(root => root.GetComponentsInChildren<T>()).ToArray();
 
-		/// <summary>Takes the object and its children out of the scene; OnDestroy runs on their components.</summary>
+		/// <summary>Frees a texture's pixels; takes a GameObject and its children out of the scene, and OnDestroy runs on their components.</summary>
 		public static void Destroy(Object obj)
 		{
-			var gameObject = (GameObject)obj;
+			if (obj is Texture texture) texture.pixels = null;
+			if (!(obj is GameObject gameObject)) return;
 			gameObject.transform.Detach();
 			foreach (var component in gameObject.GetComponentsInChildren<Component>()) Engine.Call(component, "OnDestroy");
 		}

@@ -32,6 +32,7 @@ namespace MelteTro
             CameraRigController localCamera = CameraRigController.readOnlyInstancesList.First();
             if(localCamera == null) return;
             if(localCamera.viewer == null) return;
+            if(self.viewer == null) return;
             // Only the camera whose viewer matches the first registered rig's viewer passes, so a
             // minimap is attached for that one viewer and not for other players' cameras.
             if(localCamera.viewer.netId != self.viewer.netId) return;
