@@ -1,13 +1,9 @@
-using MelteTro;
-using R2API;
 using RoR2;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using UnityEngine;
 using UnityEngine.Rendering.PostProcessing;
-using UnityEngine.Events;
 
 /// <summary>
 /// Draws an overhead minimap by keeping a top-down camera above this object and attaching icon

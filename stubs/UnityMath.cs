@@ -101,9 +101,3 @@ namespace UnityEngine
 		public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
 	}
 }
-
-namespace UnityEngine.Events
-{
-	/// <summary>Nothing of this namespace is called; the mod only names it.</summary>
-	internal class Unused { }
-}
