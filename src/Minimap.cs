@@ -138,8 +138,8 @@ class Minimap : MonoBehaviour
 			spriteRenderer.transform.localScale = new Vector3(preferredTeleportSize.x / spriteRenderer.sprite.texture.width, preferredTeleportSize.y / spriteRenderer.sprite.texture.height, 1);
 
 			// Each icon prefab holds a direction pointer; only character icons keep it visible.
-			var forward = minimapGameObject.GetComponentsInChildren<SpriteRenderer>().Where(x => x.sprite.name.Equals("PlayerPointer", StringComparison.CurrentCultureIgnoreCase)).FirstOrDefault();
-			if (forward) forward.gameObject.SetActive(false);
+			var pointer = minimapGameObject.GetComponentsInChildren<SpriteRenderer>().Where(x => x.sprite.name.Equals("PlayerPointer", StringComparison.CurrentCultureIgnoreCase)).FirstOrDefault();
+			if (pointer) pointer.gameObject.SetActive(false);
 
 			foreach (Transform t in minimapGameObject.GetComponentsInChildren<Transform>())
 			{
@@ -163,9 +163,9 @@ class Minimap : MonoBehaviour
 
 			// Searches from the root because the icon may sit on a sibling of the terminal instead
 			// of beneath it.
-			var item = chest.transform.root.GetComponentsInChildren<SpriteRenderer>().Where(x => AllMinimapIcons.Contains(x.GetInstanceID())).FirstOrDefault();
+			var icon = chest.transform.root.GetComponentsInChildren<SpriteRenderer>().Where(x => AllMinimapIcons.Contains(x.GetInstanceID())).FirstOrDefault();
 
-			if (item != null)
+			if (icon != null)
 			{
 				var interactable = chest.GetComponent<IInteractable>();
 				if (interactable != null)
@@ -174,7 +174,7 @@ class Minimap : MonoBehaviour
 					// sprites of its icon are disabled. They are never re-enabled.
 					if (!interactable.ShouldShowOnScanner())
 					{
-						foreach (SpriteRenderer r in item.transform.parent.GetComponentsInChildren<SpriteRenderer>())
+						foreach (SpriteRenderer r in icon.transform.parent.GetComponentsInChildren<SpriteRenderer>())
 						{
 							r.enabled = false;
 						}
@@ -189,8 +189,8 @@ class Minimap : MonoBehaviour
 			spriteRenderer.sprite = MelteTro.Assets.TrioChestSprite;
 			spriteRenderer.transform.localScale = new Vector3(preferredChestSize.x * preferredTrioBonusSizeScale / spriteRenderer.sprite.texture.width, preferredChestSize.y * preferredTrioBonusSizeScale / spriteRenderer.sprite.texture.height, 1);
 
-			var forward = minimapGameObject.GetComponentsInChildren<SpriteRenderer>().Where(x => x.sprite.name.Equals("PlayerPointer", StringComparison.CurrentCultureIgnoreCase)).FirstOrDefault();
-			if (forward) forward.gameObject.SetActive(false);
+			var pointer = minimapGameObject.GetComponentsInChildren<SpriteRenderer>().Where(x => x.sprite.name.Equals("PlayerPointer", StringComparison.CurrentCultureIgnoreCase)).FirstOrDefault();
+			if (pointer) pointer.gameObject.SetActive(false);
 
 			foreach (Transform t in minimapGameObject.GetComponentsInChildren<Transform>())
 			{
@@ -210,16 +210,16 @@ class Minimap : MonoBehaviour
 		{
 			if (chest == null) continue;
 
-			var item = chest.GetComponentsInChildren<SpriteRenderer>().Where(x => AllMinimapIcons.Contains(x.GetInstanceID())).FirstOrDefault();
+			var icon = chest.GetComponentsInChildren<SpriteRenderer>().Where(x => AllMinimapIcons.Contains(x.GetInstanceID())).FirstOrDefault();
 
-			if (item != null)
+			if (icon != null)
 			{
 				var interactable = chest.GetComponent<IInteractable>();
 				if (interactable != null)
 				{
 					if (!interactable.ShouldShowOnScanner())
 					{
-						foreach (SpriteRenderer r in item.transform.parent.GetComponentsInChildren<SpriteRenderer>())
+						foreach (SpriteRenderer r in icon.transform.parent.GetComponentsInChildren<SpriteRenderer>())
 						{
 							r.enabled = false;
 						}
@@ -234,8 +234,8 @@ class Minimap : MonoBehaviour
 			spriteRenderer.sprite = MelteTro.Assets.ChestSprite;
 			spriteRenderer.transform.localScale = new Vector3(preferredChestSize.x / spriteRenderer.sprite.texture.width, preferredChestSize.y / spriteRenderer.sprite.texture.height, 1);
 
-			var forward = minimapGameObject.GetComponentsInChildren<SpriteRenderer>().Where(x => x.sprite.name.Equals("PlayerPointer", StringComparison.CurrentCultureIgnoreCase)).FirstOrDefault();
-			if (forward) forward.gameObject.SetActive(false);
+			var pointer = minimapGameObject.GetComponentsInChildren<SpriteRenderer>().Where(x => x.sprite.name.Equals("PlayerPointer", StringComparison.CurrentCultureIgnoreCase)).FirstOrDefault();
+			if (pointer) pointer.gameObject.SetActive(false);
 
 			foreach (Transform t in minimapGameObject.GetComponentsInChildren<Transform>())
 			{
@@ -255,16 +255,16 @@ class Minimap : MonoBehaviour
 		{
 			if (barrel == null) continue;
 
-			var item = barrel.GetComponentsInChildren<SpriteRenderer>().Where(x => AllMinimapIcons.Contains(x.GetInstanceID())).FirstOrDefault();
+			var icon = barrel.GetComponentsInChildren<SpriteRenderer>().Where(x => AllMinimapIcons.Contains(x.GetInstanceID())).FirstOrDefault();
 
-			if (item != null)
+			if (icon != null)
 			{
 				var interactable = barrel.GetComponent<IInteractable>();
 				if (interactable != null)
 				{
 					if (!interactable.ShouldShowOnScanner())
 					{
-						foreach (SpriteRenderer r in item.transform.parent.GetComponentsInChildren<SpriteRenderer>())
+						foreach (SpriteRenderer r in icon.transform.parent.GetComponentsInChildren<SpriteRenderer>())
 						{
 							r.enabled = false;
 						}
@@ -279,8 +279,8 @@ class Minimap : MonoBehaviour
 			spriteRenderer.sprite = MelteTro.Assets.BarrelSprite;
 			spriteRenderer.transform.localScale = new Vector3(preferredBarrelSize.x / spriteRenderer.sprite.texture.width, preferredBarrelSize.y / spriteRenderer.sprite.texture.height , 1);
 
-			var forward = minimapGameObject.GetComponentsInChildren<SpriteRenderer>().Where(x => x.sprite.name.Equals("PlayerPointer", StringComparison.CurrentCultureIgnoreCase)).FirstOrDefault();
-			if (forward) forward.gameObject.SetActive(false);
+			var pointer = minimapGameObject.GetComponentsInChildren<SpriteRenderer>().Where(x => x.sprite.name.Equals("PlayerPointer", StringComparison.CurrentCultureIgnoreCase)).FirstOrDefault();
+			if (pointer) pointer.gameObject.SetActive(false);
 
 			foreach (Transform t in minimapGameObject.GetComponentsInChildren<Transform>())
 			{
@@ -306,22 +306,22 @@ class Minimap : MonoBehaviour
 			sceneQuestionMarks = all.Where(x=>x.GetComponent<IInteractable>()!=null).ToList();
 		}
 
-		foreach (var quest in sceneQuestionMarks)
+		foreach (var questionMark in sceneQuestionMarks)
 		{
-			if (quest == null) continue;
+			if (questionMark == null) continue;
 
 			// Searches from the root, so any icon anywhere in the same hierarchy counts as a mark
 			// for this object.
-			var item = quest.root.GetComponentsInChildren<SpriteRenderer>().Where(x => AllMinimapIcons.Contains(x.GetInstanceID())).FirstOrDefault();
+			var icon = questionMark.root.GetComponentsInChildren<SpriteRenderer>().Where(x => AllMinimapIcons.Contains(x.GetInstanceID())).FirstOrDefault();
 
-			if (item != null)
+			if (icon != null)
 			{
-				var interactable = quest.GetComponent<IInteractable>();
+				var interactable = questionMark.GetComponent<IInteractable>();
 				if (interactable != null)
 				{
 					if (!interactable.ShouldShowOnScanner())
 					{
-						foreach (SpriteRenderer r in item.transform.parent.GetComponentsInChildren<SpriteRenderer>())
+						foreach (SpriteRenderer r in icon.transform.parent.GetComponentsInChildren<SpriteRenderer>())
 						{
 							r.enabled = false;
 						}
@@ -336,16 +336,16 @@ class Minimap : MonoBehaviour
 			spriteRenderer.sprite = MelteTro.Assets.QuestionSprite;
 			spriteRenderer.transform.localScale = new Vector3(preferredQuestionSize.x / spriteRenderer.sprite.texture.width, preferredQuestionSize.y / spriteRenderer.sprite.texture.height, 1);
 
-			var forward = minimapGameObject.GetComponentsInChildren<SpriteRenderer>().Where(x => x.sprite.name.Equals("PlayerPointer", StringComparison.CurrentCultureIgnoreCase)).FirstOrDefault();
-			if (forward) forward.gameObject.SetActive(false);
+			var pointer = minimapGameObject.GetComponentsInChildren<SpriteRenderer>().Where(x => x.sprite.name.Equals("PlayerPointer", StringComparison.CurrentCultureIgnoreCase)).FirstOrDefault();
+			if (pointer) pointer.gameObject.SetActive(false);
 
 			foreach (Transform t in minimapGameObject.GetComponentsInChildren<Transform>())
 			{
 				t.gameObject.layer = layer;
 			}
 
-			minimapGameObject.transform.position = quest.transform.position;
-			minimapGameObject.transform.SetParent(quest.transform);
+			minimapGameObject.transform.position = questionMark.transform.position;
+			minimapGameObject.transform.SetParent(questionMark.transform);
 		}
 	}
 	void CreateUpdateBodyIcons()
@@ -354,20 +354,20 @@ class Minimap : MonoBehaviour
 		foreach (var characterBody in CharacterBody.readOnlyInstancesList)
 		{
 			if (characterBody == null) continue;
-			var item = characterBody.GetComponentsInChildren<SpriteRenderer>().Where(x => AllMinimapIcons.Contains(x.GetInstanceID())).FirstOrDefault();
+			var icon = characterBody.GetComponentsInChildren<SpriteRenderer>().Where(x => AllMinimapIcons.Contains(x.GetInstanceID())).FirstOrDefault();
 
-			if (item != null)
+			if (icon != null)
 			{
 				var characterDirection = characterBody.GetComponent<CharacterDirection>();
 				if (characterDirection != null)
 				{
-					Vector3 facing = characterDirection.forward;
+					Vector3 forward = characterDirection.forward;
 					// Flattens the facing onto the ground plane; the icon is then tipped 90
 					// degrees to lie flat and turned to the character's heading.
-					facing.y = 0f;
-					facing.Normalize();
-					Quaternion rotation = Util.QuaternionSafeLookRotation(facing);
-					item.transform.parent.rotation = Quaternion.Euler(90, rotation.eulerAngles.y, 0);
+					forward.y = 0f;
+					forward.Normalize();
+					Quaternion rotation = Util.QuaternionSafeLookRotation(forward);
+					icon.transform.parent.rotation = Quaternion.Euler(90, rotation.eulerAngles.y, 0);
 				}
 				continue;
 			}
@@ -377,36 +377,36 @@ class Minimap : MonoBehaviour
 			AllMinimapIcons.Add(spriteRenderer.GetInstanceID());
 
 
-			Texture2D t = null;
+			Texture2D portrait;
 
 			// Falls back to a plain white texture when the body has no portrait.
 			if (characterBody.portraitIcon != null)
-				t = characterBody.portraitIcon as Texture2D;
+				portrait = characterBody.portraitIcon as Texture2D;
 			else
 			{
-				t = Texture2D.whiteTexture;
+				portrait = Texture2D.whiteTexture;
 			}
 			// Portraits are copied before editing so the shared texture stays untouched.
-			t = Duplicate(t);
-			var b = Sprite.Create(t, new Rect(0, 0, t.width, t.height), new Vector2(0.5f, 0.5f));
-			spriteRenderer.sprite = b;
-			minimapGameObject.AddComponent<RuntimePortrait>().sprite = b;
-			spriteRenderer.transform.localScale = new Vector3(preferredSize.x / t.width, preferredSize.y / t.height, 1);
+			portrait = Duplicate(portrait);
+			var portraitSprite = Sprite.Create(portrait, new Rect(0, 0, portrait.width, portrait.height), new Vector2(0.5f, 0.5f));
+			spriteRenderer.sprite = portraitSprite;
+			minimapGameObject.AddComponent<RuntimePortrait>().sprite = portraitSprite;
+			spriteRenderer.transform.localScale = new Vector3(preferredSize.x / portrait.width, preferredSize.y / portrait.height, 1);
 
-			var forward = minimapGameObject.GetComponentsInChildren<SpriteRenderer>().Where(x => x.sprite.name.Equals("PlayerPointer", StringComparison.CurrentCultureIgnoreCase)).FirstOrDefault();
+			var pointer = minimapGameObject.GetComponentsInChildren<SpriteRenderer>().Where(x => x.sprite.name.Equals("PlayerPointer", StringComparison.CurrentCultureIgnoreCase)).FirstOrDefault();
 			// Both axes divide by the texture width, so a non-square pointer texture comes out
 			// square. The pointer is 2.5 times the portrait size.
-			forward.transform.localScale = new Vector3(preferredSize.x / forward.sprite.texture.width, preferredSize.y / forward.sprite.texture.width, 1) * 2.5f;
+			pointer.transform.localScale = new Vector3(preferredSize.x / pointer.sprite.texture.width, preferredSize.y / pointer.sprite.texture.width, 1) * 2.5f;
 			// Players are tinted green, monsters red, and other teams keep the prefab color; all
 			// tints are 30% opaque.
 			if (characterBody.teamComponent.teamIndex == TeamIndex.Player)
-				forward.color = new Color(0, 1f, 0.17f, 0.3f);
+				pointer.color = new Color(0, 1f, 0.17f, 0.3f);
 			else if (characterBody.teamComponent.teamIndex == TeamIndex.Monster)
-				forward.color = new Color(1f, 0.17f, 0, 0.3f);
+				pointer.color = new Color(1f, 0.17f, 0, 0.3f);
 
-			foreach (Transform t2 in minimapGameObject.GetComponentsInChildren<Transform>())
+			foreach (Transform t in minimapGameObject.GetComponentsInChildren<Transform>())
 			{
-				t2.gameObject.layer = layer;
+				t.gameObject.layer = layer;
 			}
 			minimapGameObject.transform.position = characterBody.transform.position;
 			minimapGameObject.transform.SetParent(characterBody.transform);
