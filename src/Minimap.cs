@@ -302,8 +302,7 @@ class Minimap : MonoBehaviour
 		{
 			// Searches every transform in the scene, which happens again on any tick while no
 			// interactable is found.
-			var all = FindObjectsOfType<Transform>().ToList();
-			sceneQuestionMarks = all.Where(x=>x.GetComponent<IInteractable>()!=null).ToList();
+			sceneQuestionMarks = FindObjectsOfType<Transform>().Where(x=>x.GetComponent<IInteractable>()!=null).ToList();
 		}
 
 		foreach (var questionMark in sceneQuestionMarks)
@@ -439,7 +438,7 @@ class Minimap : MonoBehaviour
 
 		// Radius comes from the width alone; on a tall texture the top and bottom are cut flat. A
 		// 128x128 texture keeps pixels within 64 of (64,64).
-		int radius = (int)(readableTexture.width / 2);
+		int radius = readableTexture.width / 2;
 
 		Vector2 currentPos = Vector2.zero;
 		Vector2 midPos = new Vector2(readableTexture.width / 2,readableTexture.height/2);
