@@ -76,7 +76,7 @@ class Minimap : MonoBehaviour
 		// The camera sits 150 units above the player, so geometry nearer than 75 units to the
 		// camera is clipped.
 		_MiniMapCamera.nearClipPlane = 75f;
-		_direction = base.GetComponent<CharacterDirection>();
+		_direction = GetComponent<CharacterDirection>();
 
 		try
 		{
@@ -93,7 +93,7 @@ class Minimap : MonoBehaviour
 		if (this._MiniMapCamera == null) return;
 
 		//This camera must follow the player
-		this._MiniMapCamera.transform.position = this.transform.position + base.transform.up * 150f;
+		this._MiniMapCamera.transform.position = this.transform.position + this.transform.up * 150f;
 	}
 
 	/// <summary>
